@@ -766,6 +766,7 @@ public class Board : MonoBehaviour
 
         var links = GetLinks();
         LinkCount = links.Count;
+        HasLinkedBuildingE = false;
 
         // Game over only when no group exists and no items remain.
         if(links.Count == 0 && ItemCount == 0)
@@ -827,7 +828,7 @@ public class Board : MonoBehaviour
         mask.transform.position = bounds.center;
         mask.size = bounds.size;
         // Step messages store line breaks as a literal backslash-n.
-        tutorialMessage.text = step.message.Replace("\\n", "\n");
+        tutorialMessage.text = step.helpMessage.Replace("\\n", "\n");
     }
 
     private void ResetSortingOrders()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Alpha;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,6 +11,9 @@ public class TutorialTile
     public int col;
     public int level;
     public int color;
+
+    public Tile.TYPE Type { get { return (Tile.TYPE)color; } }
+    public int Level { get { return level; } }
 }
 
 [Serializable]
@@ -27,7 +31,7 @@ public class TutorialStep
     /// Checked by GameData.IsSuitableTutorialTouch to decide which cells accept input during this
     /// step.
     /// </summary>
-    public Point[] points;
+    public List<Point> points;
     public TutorialTile[] tiles;
     public bool upMode;
     public string helpMessage;

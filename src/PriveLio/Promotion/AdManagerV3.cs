@@ -720,4 +720,72 @@ namespace PriveLio.Promotion {
 			Debugger.Assert(false, "PriveLio.Promotion.Video.Show called : "+GetType().FullName);
 		}
 	}
+
+	/// <summary>
+	/// Creates and loads every configured video and interstitial at start, and shows the videos.
+	/// </summary>
+	public class AdManagerV3 : MonoBehaviour
+	{
+		public enum AdType
+		{
+			INTERSTITIAL,
+			VIDEO,
+		}
+
+		List<Video> videos = new List<Video>();
+
+		void Start()
+		{
+			var config = Configuration.GetConfig();
+			if(config==null) {
+				return;
+			}
+			if(!config.IsServerConfigurationUpToDate) {
+				config.LoadFromRemote();
+			}
+			var videoOrders = config.GetOrdersByFilter(AdType.VIDEO);
+			if(videoOrders!=null) {
+				foreach(var it in videoOrders) {
+					var video = Video.Create(it.adNetwork, it.primaryKey, it.placementID);
+					if(video!=null) {
+						video.AdNetwork = it.adNetwork;
+						videos.Add(video);
+						video.Load(null);
+					}
+				}
+			}
+			var interstitialOrders = config.GetOrdersByFilter(AdType.INTERSTITIAL);
+			if(interstitialOrders!=null) {
+				foreach(var it in interstitialOrders) {
+					var interstitial = Interstitial.Create(it.adNetwork, it.primaryKey, it.placementID);
+					if(interstitial!=null) {
+						interstitial.AdNetwork = it.adNetwork;
+						interstitial.Load(null);
+					}
+				}
+			}
+		}
+
+		public bool IsPossibleToShowVideo()
+		{
+			return videos.Exists(v => v.IsLoaded);
+		}
+
+		/// <summary>
+		/// Shows a loaded video and loads again after it; onClosed gets whether it was watched to the
+		/// reward, or false at once when none is loaded.
+		/// </summary>
+		public void ShowVideo(string zone, Action<bool> onClosed)
+		{
+			var video = videos.Find(v => v.IsLoaded);
+			if(video==null) {
+				Platform.SafeCallback(onClosed, false);
+				return;
+			}
+			video.Show(zone, (success) => {
+				Platform.SafeCallback(onClosed, success);
+				video.Load(null);
+			});
+		}
+	}
 }
