@@ -21,6 +21,8 @@ namespace DG.Tweening
         internal float elapsed;
         internal Ease ease = Ease.OutQuad;
         internal object id;
+        // The object a shortcut animates; a tween whose target is destroyed is killed, as in safe mode.
+        internal UnityEngine.Object target;
         internal Action onComplete;
         internal bool active = true;
         Action onStart;
@@ -40,6 +42,11 @@ namespace DG.Tweening
         /// </summary>
         internal virtual void Goto(float time)
         {
+            if(target != null && target.destroyed)
+            {
+                active = false;
+                return;
+            }
             if(!started)
             {
                 started = true;
@@ -254,29 +261,35 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        static Tweener Target(Component target, Tweener tween)
+        {
+            tween.target = target;
+            return tween;
+        }
+
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration)
         {
-            return DOTween.To(() => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration);
+            return Target(target, DOTween.To(() => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration));
         }
 
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration)
         {
-            return DOTween.To(() => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration);
+            return Target(target, DOTween.To(() => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration));
         }
 
         public static Tweener DOColor(this Graphic target, Color endValue, float duration)
         {
-            return DOTween.To(() => target.color, c => target.color = c, endValue, duration);
+            return Target(target, DOTween.To(() => target.color, c => target.color = c, endValue, duration));
         }
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
-            return DOTween.To(() => target.position, p => target.position = p, endValue, duration);
+            return Target(target, DOTween.To(() => target.position, p => target.position = p, endValue, duration));
         }
 
         public static Tweener DOScale(this Transform target, float endValue, float duration)
         {
-            return DOTween.To(() => target.localScale, s => target.localScale = s, Vector3.one * endValue, duration);
+            return Target(target, DOTween.To(() => target.localScale, s => target.localScale = s, Vector3.one * endValue, duration));
         }
     }
 }

@@ -107,7 +107,7 @@ namespace UnityEngine
         public static void Run(float seconds)
         {
             var frames = (int)Math.Round(seconds / Time.deltaTime);
-            for(var i = 0; i < frames && !QuitRequested; i++)
+            for(var i = 0; i < frames; i++)
             {
                 Step();
             }
