@@ -64,7 +64,7 @@ public class ConfirmPopup : MonoBehaviour
         yes.interactable = false;
 
         Sequence seq = DOTween.Sequence().SetId(GetInstanceID());
-        RT.DOAnchorPosY(RT.anchoredPosition.y + RT.sizeDelta.y, 0.5f)
+        seq.Append(RT.DOAnchorPosY(RT.anchoredPosition.y + RT.sizeDelta.y, 0.5f))
         .OnComplete(() =>
         {
             no.interactable = true;
@@ -80,7 +80,7 @@ public class ConfirmPopup : MonoBehaviour
     void Hide(bool result)
     {
         DOTween.Kill(GetInstanceID());
-        RT.DOAnchorPosY(AP.y - RT.sizeDelta.y, 0.5f)
+        RT.DOAnchorPosY(AP.y - RT.sizeDelta.y, 0.5f).SetId(GetInstanceID())
         .OnComplete(() =>
         {
             gameObject.SetActive(false);
@@ -88,8 +88,8 @@ public class ConfirmPopup : MonoBehaviour
             {
                 onCloseCallback(result);
             }
-            // Both callbacks are cleared only after the slide-down, so a Show made during that
-            // slide loses its callbacks here.
+            // Both callbacks are cleared only after the slide-down; a Show made during that slide
+            // kills it, so the new callbacks stay.
             onClickCallback = null;
             onCloseCallback = null;
         });

@@ -43,6 +43,8 @@ public class UIManager : MonoBehaviour
 
     void Start()
     {
+        // Made now, so that its Start loads the videos and interstitials while the game starts.
+        _ = Context.AdManager;
         MergeCityAlarm.Register();
         Social.localUser.Authenticate(success =>
         {

@@ -107,8 +107,6 @@ public class JobTests
     [Fact]
     public void Destroy_UsesAnItemOrOffersAVideoForOne()
     {
-        var ads = Context.AdManager;
-        Engine.Run(0.5f);
         Play.Restore(1, 0, "2,2=D0 3,4=A0 4,4=A0");
 
         Play.Do("tap 2 2");
@@ -134,7 +132,8 @@ public class JobTests
         Play.Do("key Alpha1");
         Assert.Equal(Board.STATE.GAMEOVER, Play.Board.State);
         Assert.False(PlayerPrefs.HasKey("BOARD_DATA"));
-        Play.Do("press yes");
+        // The first continue of a launch plays a video.
+        Assert.Matches("RewardedAd .* shown", Play.Do("press yes"));
         Assert.Equal(Board.STATE.STABLE, Play.Board.State);
         Assert.Equal(3, Play.Board.ItemCount);
 

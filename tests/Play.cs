@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Alpha;
+using PriveLio;
+using PriveLio.Promotion;
 using UnityEngine;
 using Xunit;
 
@@ -21,10 +25,13 @@ static class Play
     public static Board Board { get { return Scenes.Board; } }
 
     /// <summary>
-    /// A fresh install with this many plays behind it; the Play scene starts and settles.
+    /// A fresh install with this many plays behind it, launched anew: no ad manager or video is
+    /// left from an earlier test. The Play scene starts and settles.
     /// </summary>
     public static void Start(int plays, string save = null)
     {
+        typeof(Context).GetField("adManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ((IDictionary)typeof(Video).GetField("videoInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         PlayerPrefs.DeleteAll();
         Statistics.TotalPlayCount = plays;
         if(save != null)

@@ -103,7 +103,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void ConfirmPopup_IgnoresEscapeWhileItSlides()
+    public void ConfirmPopup_IgnoresEscapeWhileItSlidesAndReopensWhileItCloses()
     {
         Play.Restore(1, 0, "2,2=D0 3,4=A0 4,4=A0");
         var popup = Play.Popup("ConfirmPopup").Root;
@@ -121,6 +121,18 @@ public class RuleTests
         Assert.Equal(Board.STATE.STABLE, Play.Board.State);
         Assert.Equal(1, Play.Board.ItemCount);
         Assert.False(Play.Board[2, 2].Focus);
+
+        // A tap while it slides down after "no" opens it again, and its yes is its own.
+        Engine.Click(Play.Board[2, 2].transform.position);
+        Engine.Run(0.6f);
+        Engine.Press(KeyCode.Escape);
+        Engine.Run(0.2f);
+        Engine.Click(Play.Board[0, 0].transform.position);
+        Engine.Run(1f);
+        Assert.True(popup.activeSelf);
+        Play.Do("press yes");
+        Assert.Equal(0, Play.Board.ItemCount);
+        Assert.Equal(Board.STATE.STABLE, Play.Board.State);
     }
 
     [Fact]
