@@ -298,7 +298,6 @@ public class JobTests
         Assert.False(config.IsServerConfigurationUpToDate);
         Assert.Contains("&platform=go&device=phone&av=3", Configuration.QUERY_PATH);
 
-        var ads = Context.AdManager;
         if(Application.internetReachability != NetworkReachability.NotReachable)
         {
             // The code's own address never resolves here: the error branch keeps no config.
