@@ -437,6 +437,8 @@ public class Board : MonoBehaviour
         // Destroys count toward the tutorial step index alongside merges.
         destroyedCount++;
 
+        UpdateTutorialEvent();
+
         StartCoroutine(CoDrop(0.5f));
     }
 

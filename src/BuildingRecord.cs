@@ -22,6 +22,10 @@ public static class BuildingRecord
             {
                 buildingRecords.Add(data[i] == '1');
             }
+            for(int i = buildingRecords.Count; i < GameData.GradeSprites.Count; i++)
+            {
+                buildingRecords.Add(false);
+            }
         }
         else
         {

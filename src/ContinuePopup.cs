@@ -77,6 +77,8 @@ public class ContinuePopup : MonoBehaviour
 
     void Close(bool result)
     {
+        yes.interactable = false;
+        no.interactable = false;
         // The result reaches the caller only after the panel has fully left the screen and the
         // object is inactive.
         panel.DOAnchorPosX(Screen.width, 0.5f).SetEase(Ease.InBack)

@@ -50,6 +50,8 @@ public class InducePopup : MonoBehaviour
 
 	void Close(bool result)
 	{
+		yes.interactable = false;
+		no.interactable = false;
 		panel.DOAnchorPosX(Screen.width, 0.5f).SetEase(Ease.InBack)
 		.OnComplete(() =>
 		{

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Loader;
 using Alpha;
 using GoogleMobileAds.Api.Mediation.Vungle;
 using PriveLio;
@@ -170,6 +172,8 @@ public class JobTests
         Play.Start(0);
         Assert.True(Play.Board.IsTutorialMode);
         Assert.Equal(3, Play.Board.ItemCount);
+        var steps = new List<TutorialStep>();
+        Play.Board.onChangeTutorialStep += steps.Add;
 
         // The C group at 3,0 belongs to the last step.
         Play.Do("tap 3 0");
@@ -179,6 +183,8 @@ public class JobTests
         Assert.Equal(GameData.TutorialSteps[1].helpMessage.Replace("\\n", "\n"), Scenes.TutorialMessage.text);
         Play.Do("tap 4 0", "press yes");
         Assert.Equal(2, Play.Board.ItemCount);
+        // A destroy moves the tutorial on as a merge does.
+        Assert.Equal(GameData.TutorialSteps.Skip(1), steps);
         Play.Do("tap 3 0");
 
         Assert.False(Play.Board.IsTutorialMode);
@@ -190,6 +196,13 @@ public class JobTests
     [Fact]
     public void Collection_RecordsTheGradesOnTheBoardAndShowsThem()
     {
+        // A record saved before the later buildings were added is shorter than the grades. It loads
+        // once a launch, so a new load of the game's code reads it, then records a newer building.
+        PlayerPrefs.SetString("BUILDING_RECORD", APCryptography.Encrypt("1000"));
+        var launched = new AssemblyLoadContext(null, true).LoadFromAssemblyPath(typeof(BuildingRecord).Assembly.Location).GetType("BuildingRecord");
+        launched.GetMethod("UpdateBuilding").Invoke(null, new object[] { 8 });
+        Assert.Equal(GameData.GradeSprites.Count, ((IReadOnlyList<bool>)launched.GetProperty("Records").GetValue(null)).Count);
+
         Play.Restore(1, 0, "0,0=A8");
 
         Assert.True(BuildingRecord.Records[8]);
@@ -297,6 +310,7 @@ public class JobTests
         Assert.True(config.IsMatchCondition("continue", false));
         Assert.False(config.IsServerConfigurationUpToDate);
         Assert.Contains("&platform=go&device=phone&av=3", Configuration.QUERY_PATH);
+        Assert.StartsWith("https://", Configuration.QUERY_PATH);
 
         if(Application.internetReachability != NetworkReachability.NotReachable)
         {
@@ -363,7 +377,7 @@ public class JobTests
         Social.localUser.authenticated = false;
         SocialInfoReporter.ReportScore(1234, "leaderboard_score");
         SocialInfoReporter.ReportProgress(50f, "achievement_landmark");
-        Assert.Equal(1234f, PlayerPrefs.GetFloat("sync_lb_leaderboard_score"));
+        Assert.Equal("1234", PlayerPrefs.GetString("sync_lb_leaderboard_score"));
 
         PlayerPrefs.Save();
         Statistics.TotalPlayCount = 1;

@@ -11,9 +11,7 @@ namespace PriveLio {
 			string prefixKey = "sync_lb_"+key;
 			if(Social.localUser.authenticated==false)
 			{
-				// Stored as float. Scores above 16,777,216 lose precision; for example, 16,777,217
-				// reads back as 16,777,216.
-				PlayerPrefs.SetFloat(prefixKey, score);
+				PlayerPrefs.SetString(prefixKey, score.ToString());
 				PlayerPrefs.Save();
 				// Deferred one frame, so callers always receive false asynchronously.
 				TaskManager.DoNextFrame(()=>Platform.SafeCallback(callback, false));
@@ -29,7 +27,7 @@ namespace PriveLio {
 				}
 				if(!success)
 				{
-					PlayerPrefs.SetFloat(prefixKey, score);
+					PlayerPrefs.SetString(prefixKey, score.ToString());
 					PlayerPrefs.Save();
 				} 
 				Platform.SafeCallback(callback, success);
@@ -45,7 +43,10 @@ namespace PriveLio {
 				string key = Context.SocialPlatformBase.leaderboards[i].id;
 				string prefixKey = "sync_lb_"+key;
 				if(PlayerPrefs.HasKey(prefixKey)) {
-					long score = (long)PlayerPrefs.GetFloat(prefixKey);
+					// A score left pending by an earlier version is still stored as float.
+					long score;
+					if(!long.TryParse(PlayerPrefs.GetString(prefixKey), out score))
+						score = (long)PlayerPrefs.GetFloat(prefixKey);
 					ReportScore(score, key, (success) => {
 						if(success)
 							Debug.Log("LeaderBoard Report "+prefixKey+" Success.");
@@ -87,8 +88,7 @@ namespace PriveLio {
 				string key = Context.SocialPlatformBase.achievements[i].id;
 				string prefixKey = "sync_ac_"+key;
 				if(PlayerPrefs.HasKey(prefixKey)) {
-					// Progress comes back truncated to a whole number; 45.5 is resent as 45.
-					long score = (long)PlayerPrefs.GetFloat(prefixKey);
+					float score = PlayerPrefs.GetFloat(prefixKey);
 					ReportProgress(score, key, (success) => {
 						if(success)
 							Debug.Log("Achievement Progress "+prefixKey+" Success.");

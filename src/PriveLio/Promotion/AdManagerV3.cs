@@ -7,7 +7,7 @@ namespace PriveLio.Promotion {
 	/// </summary>
 	public class Configuration
 	{
-		const string CONFIGURATION_URL="http://api.privelio.example/api/ad_manager3.php";
+		const string CONFIGURATION_URL="https://api.privelio.example/api/ad_manager3.php";
 		const int ADMANAGER_VERSION = 3;
 		const int DEFAULT_INTERVAL=100;
 
@@ -139,7 +139,7 @@ namespace PriveLio.Promotion {
 			get{
                 if(Profile.IsDummyAD){
 					Debug.Log("=============== DUMMYAD CONFIGURATION MODE ON ==================");
-					return "http://ad.adtest.example/testconfig.json";
+					return "https://ad.adtest.example/testconfig.json";
 				}
 				string appID = Context.BMPlatform.appID;
 				string adID = Profile.ADID;
