@@ -904,7 +904,7 @@ public class Board : MonoBehaviour
         var increasedExtraLevel = 0;
         var seq = DOTween.Sequence();
         Dehighlight();
-        center.CurrentTile.Decupling();
+        center.CurrentTile.Decouple();
         for(int i = 1; i < link.Count; i++)
         {
             seq.Insert(0f, link[i].MergeTo(center));

@@ -155,7 +155,7 @@ public class GameData : ScriptableObject
     public static string TutorialEndMessage { get { return Instance.tutorialEndMessage; } }
     public static string ItemMessage { get { return Instance.itemMessage; } }
 
-    public static float StartDropSpeed { get { return Instance._StartDropSpped; } }
+    public static float StartDropSpeed { get { return Instance._StartDropSpeed; } }
     public static float Acceleration { get { return Instance._Acceleration; } }
     public static float BounceRate { get { return Instance._BounceRate; } }
     public static float BounceThreshold { get { return Instance._BounceThreshold; } }
@@ -173,7 +173,7 @@ public class GameData : ScriptableObject
     public static ReadOnlyCollection<Probability> Probabilities { get { return Instance._Probabilities; } }
 
     int _Seed { get { return seed; } }
-    float _StartDropSpped { get { return startDropSpeed; } }
+    float _StartDropSpeed { get { return startDropSpeed; } }
     float _Acceleration { get { return acceleration; } }
     float _BounceRate { get { return bounceRate; } }
     float _BounceThreshold { get { return bounceThreshold; } }

@@ -38,7 +38,7 @@ public class Loading : MonoBehaviour
 
         // Sounds and pooled objects are prepared before the scene switches, so the first play
         // frames do not load them.
-        APSound.PrevLoadClip("bgm", "build_lv10", "button", "gameover", "intro", "landmark", "merge", "item", "merge_100",
+        APSound.PreloadClip("bgm", "build_lv10", "button", "gameover", "intro", "landmark", "merge", "item", "merge_100",
             "appear_landmark", "alert", "destroy", "fireworks", "fireworks_small",
             "upgrade_0", "upgrade_1", "upgrade_2", "upgrade_3", "upgrade_4", "upgrade_5",
             "upgrade_6", "upgrade_7", "upgrade_8", "upgrade_9", "upgrade_10", "upgrade_11");

@@ -145,7 +145,7 @@ public class Tile : MonoBehaviour
         LocalPosition = Vector2.zero;
         transform.localScale = Vector3.one;
         SR.size = cellSize;
-        Decupling();
+        Decouple();
         Refresh();
     }
 
@@ -188,7 +188,7 @@ public class Tile : MonoBehaviour
         Joins = new bool[] { left, right, up, down };
     }
 
-    public void Decupling()
+    public void Decouple()
     {
         Joins = new bool[4];
     }

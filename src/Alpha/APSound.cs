@@ -26,7 +26,7 @@ namespace Alpha
             }
         }
 
-        public static void PrevLoadClip(params string[] names)
+        public static void PreloadClip(params string[] names)
         {
             foreach(var name in names)
             {
