@@ -46,8 +46,7 @@ namespace PriveLio.Promotion {
 					Debugger.Assert(false, "Configuration.LoadZoneList zone is null or empty!!");
 					return;
 				}
-				List<InterstitialZone> zoneList = new List<InterstitialZone>(zones);
-				this.zoneList = zoneList;
+				this.zoneList = new List<InterstitialZone>(zones);
 			}catch(JsonDeserializationException e){
 				int l,c;
 				e.GetLineAndColumn(textAsset.text, out l, out c);
@@ -234,13 +233,8 @@ namespace PriveLio.Promotion {
 		public InterstitialZone GetZoneByCondition(string zone, bool isEnter)
 		{
 			var when = isEnter? InterstitialZone.WHEN.IN : InterstitialZone.WHEN.OUT;
-			bool zoneFound=false;
 			foreach(InterstitialZone it in zoneList)
 			{
-				if(it.Name==zone)
-				{
-					zoneFound=true;
-				}
 				if(it.IsStatusMatch(zone, when))
 				{
 					return it;
@@ -370,7 +364,6 @@ namespace PriveLio.Promotion {
 				Debugger.Log(GetType().Name+"] Interstitial.LResult : "+result);
 				var ret= ("success"==result);
 				if(ret) {
-					var classType = GetType().Name.Replace("InterstitialImpl", string.Empty);
 					// A null, empty or single-space adapter name is logged as "admob".
 					DWATTHelper.logEvent("impression_v3", new object[]{"loaded", string.Empty, networkAdapterName==null||networkAdapterName==" "||networkAdapterName==string.Empty?"admob":networkAdapterName, AdManagerV3.AdType.INTERSTITIAL});
 					status=Status.Loaded;
@@ -394,7 +387,6 @@ namespace PriveLio.Promotion {
 		/// </summary>
 		public void Show(string zone, Action onShown, Action<bool, string> onClosed)
 		{
-			var classType = GetType().Name.Replace("InterstitialImpl", string.Empty);
 			DWATTHelper.logEvent("impression_v3", new object[]{"chance", zone, networkAdapterName==null||networkAdapterName==" "||networkAdapterName==string.Empty?"admob":networkAdapterName, AdManagerV3.AdType.INTERSTITIAL});
 			Debug.Log("name  = " + networkInConfig + ", NetworkAdapterName : " + networkAdapterName);
 			FirebaseAnalytics.LogEvent("InterstitialShowChance", new Parameter[] {
@@ -631,7 +623,6 @@ namespace PriveLio.Promotion {
 		/// </summary>
 		public void Show(string zone, Action<bool> onClosed, int level=0)
 		{
-			var classType = GetType().Name.Replace("VideoImpl", string.Empty);
 			DWATTHelper.logEvent("impression_v3", new object[]{"chance", zone, networkAdapterName==null||networkAdapterName==" "||networkAdapterName==string.Empty?"admob":networkAdapterName, AdManagerV3.AdType.VIDEO});
 			Debug.Log("name = " + networkInConfig + ", NetworkAdapterName : " + networkAdapterName);
 			Firebase.Analytics.FirebaseAnalytics.LogEvent("RewardVideoShowChance", new Parameter[] {
@@ -698,8 +689,7 @@ namespace PriveLio.Promotion {
 				return false;
 			}
 			Load(null);
-			bool ret = IsAvailableImpl();
-			return ret;
+			return IsAvailableImpl();
 		}
 		
 		static Dictionary<string, Video> videoInstance = new Dictionary<string, Video>();
